@@ -1,0 +1,7 @@
+namespace Library
+{
+    /// <summary>ライブラリーのクラスの基底クラス。</summary>
+    public class Base
+    {
+    }
+}
