@@ -69,7 +69,7 @@ namespace pdfCommandUtility.Tests
 
         /// <summary>文字列を置いたページからなるPDFを書き出す。
         /// 各ページの文字列は (x, y, テキスト)。単位はポイント、y はページ上端からのベースライン位置。
-        /// 全ての文字を /ToUnicode で1バイトの符号から対応付けるので、日本語も書ける。</summary>
+        /// フォントは幅 600/1000 em の空のグリフだけの Type3 で、全ての文字を /ToUnicode で1バイトの符号から対応付けるので、日本語も書ける。</summary>
         public void WritePdf(string name, params (double X, double Y, string Text)[][] pages)
         {
             var codes = new Dictionary<char, int>();
@@ -82,7 +82,9 @@ namespace pdfCommandUtility.Tests
             {
                 "<< /Type /Catalog /Pages 2 0 R >>",
                 "<< /Type /Pages /Kids [" + string.Join(" ", pages.Select((p, i) => (5 + 2 * i) + " 0 R")) + "] /Count " + pages.Length + " >>",
-                "<< /Type /Font /Subtype /Type1 /BaseFont /Helvetica /Encoding /WinAnsiEncoding /ToUnicode 4 0 R >>",
+                "<< /Type /Font /Subtype /Type3 /FontBBox [0 0 600 1000] /FontMatrix [0.001 0 0 0.001 0 0] /CharProcs << /g " + (5 + 2 * pages.Length) + " 0 R >>"
+                    + " /Encoding << /Differences [0" + string.Concat(Enumerable.Repeat(" /g", 256)) + "] >> /FirstChar 0 /LastChar 255"
+                    + " /Widths [" + string.Concat(Enumerable.Repeat("600 ", 256)) + "] /Resources << >> /ToUnicode 4 0 R >>",
                 Stream("/CIDInit /ProcSet findresource begin 12 dict begin begincmap /CMapName /Adobe-Identity-UCS def /CMapType 2 def\n"
                     + "1 begincodespacerange <00> <FF> endcodespacerange\n" + codes.Count + " beginbfchar\n" + map + "\nendbfchar\n"
                     + "endcmap CMapName currentdict /CMap defineresource pop end end"),
@@ -93,6 +95,8 @@ namespace pdfCommandUtility.Tests
                 objects.Add(Stream(string.Join("\n", page.Select(s => string.Format(System.Globalization.CultureInfo.InvariantCulture,
                     "BT /F1 12 Tf {0} {1} Td <{2}> Tj ET", s.X, 842 - s.Y, string.Concat(s.Text.Select(c => codes[c].ToString("X2"))))))));
             }
+
+            objects.Add(Stream("600 0 d0"));
 
             var pdf = new StringBuilder("%PDF-1.4\n");
             var offsets = new List<int>();
