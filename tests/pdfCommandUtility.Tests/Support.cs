@@ -127,6 +127,15 @@ namespace pdfCommandUtility.Tests
             }
         }
 
+        /// <summary>PDFの各ページのテキストを返す。</summary>
+        public string[] PageTexts(string name)
+        {
+            using (var document = UglyToad.PdfPig.PdfDocument.Open(this[name]))
+            {
+                return document.GetPages().Select(p => p.Text).ToArray();
+            }
+        }
+
         public void Dispose()
         {
             try { Directory.Delete(Folder, true); } catch { }
