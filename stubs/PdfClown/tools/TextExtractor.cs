@@ -37,11 +37,7 @@ namespace org.pdfclown.tools
                 strings[strings.Count - 1].Letters.Add(letter);
             }
 
-            IList<ITextString> result = strings.ToList<ITextString>();
-            if (Sorted)
-            {
-                result = SortIntoLines(strings);
-            }
+            var result = Sorted ? SortIntoLines(strings) : strings.ToList<ITextString>();
             return new Dictionary<RectangleF?, IList<ITextString>> { { DefaultArea, result } };
         }
 
