@@ -46,10 +46,9 @@ namespace Library
                 {
                     if (!String.IsNullOrWhiteSpace(arg))
                     {
-                        // "*.pdf" becomes "\.pdf" with ".*" in front; the pattern has no anchors,
-                        // so it matches anywhere in the name. The dictionary drops duplicate
-                        // patterns.
-                        set_table[mReEscape.Replace(arg, @"\$1").Replace(@"\*", ".*").Replace(@"\?", ".")] = true;
+                        // "*.pdf" becomes "^.*\.pdf$"; the anchors make the pattern match the whole
+                        // name. The dictionary drops duplicate patterns.
+                        set_table["^" + mReEscape.Replace(arg, @"\$1").Replace(@"\*", ".*").Replace(@"\?", ".") + "$"] = true;
                     }
                 }
                 mFileNamePatterns = set_table.Keys.ToArray();

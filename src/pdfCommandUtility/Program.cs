@@ -1157,7 +1157,8 @@ namespace pdfCommandUtility
                     {
                         // A single value may hold several sets of four numbers. Each match becomes
                         // one rectangle in millimetres, and a page keeps text that falls in any of
-                        // them. For example, "109 30 58 24 9 15 70 35" gives two areas.
+                        // them. For example, "109 30 58 24 9 15 70 35" gives two areas. A value
+                        // that is not made only of such sets, such as "1 2 3" or "-1 2 3 4", gives code 7.
                         var regex = new Regex(@"\s*(\d+(?:\.\d+)?)\s+(\d+(?:\.\d+)?)\s+(\d+(?:\.\d+)?)\s+(\d+(?:\.\d+)?)");
                         foreach (var textExtractionArea in mapSwitch[SWITCH_TEXT_EXTRACTION_AREA])
                         {
@@ -1174,6 +1175,10 @@ namespace pdfCommandUtility
                                         Width = float.Parse(match.Groups[3].Value),
                                         Height = float.Parse(match.Groups[4].Value)
                                     });
+                                }
+                                if (0 == areaInfo.Count || 0 < regex.Replace(textExtractionArea, "").Trim().Length)
+                                {
+                                    throw new FormatException(textExtractionArea);
                                 }
                             }
                             catch

@@ -48,6 +48,8 @@ namespace pdfCommandUtility.Tests
             var match = new Standard.MatchFileName(new[] { "*.pdf", "a?c.txt" });
             Assert.True(match.IsMatch("Target.PDF"));
             Assert.True(match.IsMatch("abc.txt"));
+            Assert.False(match.IsMatch("Target.pdf.bak"));
+            Assert.False(match.IsMatch("xabc.txt"));
             Assert.False(match.IsMatch("abctxt"));
             Assert.False(match.IsMatch("ac.txt"));
             Assert.False(new Standard.MatchFileName().IsMatch("a.pdf"));

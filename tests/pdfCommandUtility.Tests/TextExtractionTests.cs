@@ -52,12 +52,23 @@ namespace pdfCommandUtility.Tests
         {
             using (var w = Prepare())
             {
-                w.Run("-pf", "in.pdf", "-tef", "one.txt", "two.txt", "edge.txt", "none.txt", "-tep", "1", "1", "3", "3", "-tem", "text", "text", "text", "text",
-                    "-tea", "100 20 20 20", "100 20 20 20 20 60 20 20", "0 0 10 10", "1 2 3");
+                w.Run("-pf", "in.pdf", "-tef", "one.txt", "two.txt", "edge.txt", "-tep", "1", "1", "3", "-tem", "text", "text", "text",
+                    "-tea", "100 20 20 20", "100 20 20 20 20 60 20 20", "0 0 10 10");
                 Assert.Equal(new[] { "L1b" }, w.ReadLines("one.txt"));
                 Assert.Equal(new[] { "L2\tL1b" }, w.ReadLines("two.txt"));
                 Assert.Equal(new[] { "一人 日本" }, w.ReadLines("edge.txt"));
-                Assert.Equal(new[] { "" }, w.ReadLines("none.txt"));
+            }
+        }
+
+        [Theory]
+        [InlineData("1 2 3")]
+        [InlineData("-10 20 30 40")]
+        public void AreaThatIsNotSetsOfFourNumbersGivesCode7(string area)
+        {
+            using (var w = Prepare())
+            {
+                Assert.Equal(7, w.Run("-pf", "in.pdf", "-tef", "out.txt", "-tea", area).ExitCode);
+                Assert.False(File.Exists(w["out.txt"]));
             }
         }
 

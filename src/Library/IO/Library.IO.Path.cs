@@ -19,10 +19,10 @@ namespace Library.IO
             {
                 // Separators are trimmed from the end of every element and from the start of all
                 // but the first, so a leading root "\" stays. Combine("C:\\a\\", "/b") gives
-                // "C:\\a\\b"; empty elements are dropped.
+                // "C:\\a\\b" and Combine("\\", "b") gives "\\b"; other empty elements are dropped.
                 var e = element.TrimEnd('\\', '/');
                 if (0 < index) { e = e.TrimStart('\\', '/'); }
-                if (0 < e.Length) { r.Add(e); }
+                if (0 < e.Length || (0 == index && 0 < element.Length)) { r.Add(e); }
             }
             return string.Join("\\", r);
         }
