@@ -737,7 +737,7 @@ namespace pdfCommandUtility
                 }
 
                 // --------------------------------------------------------------------------------
-                if (mapSwitch.ContainsKey("ec"))
+                if (mapSwitch.ContainsKey(SWITCH_EXIT_CODE))
                 {
                     Console.WriteLine("============================================================================");
                     Console.WriteLine("PDFコマンドユーティリティ                                       {0}", version.ToString());
