@@ -187,7 +187,7 @@ namespace pdfCommandUtility
         }
         // ======================================================================
 
-        private static readonly System.Collections.Generic.Dictionary<int, int> UnorderedMap = new System.Collections.Generic.Dictionary<int, int>()
+        private static readonly Dictionary<int, int> KangxiRadicalsToCjkUnifiedIdeographsMap = new Dictionary<int, int>()
         {
             {12176, 34915},
             {12032, 19968},
@@ -463,7 +463,7 @@ namespace pdfCommandUtility
         /// <summary>
         /// ドキュメントプロパティ名情報
         /// </summary>
-        private static readonly System.Collections.Generic.Dictionary<string, bool> mDocumentPropertyNameInfo = new System.Collections.Generic.Dictionary<string, bool>()
+        private static readonly Dictionary<string, bool> mDocumentPropertyNameInfo = new Dictionary<string, bool>()
         {
             { "Title", true },
             { "Author", true },
@@ -954,10 +954,10 @@ namespace pdfCommandUtility
                         outputList.Add(Regex.Replace(text, ".", (hit) =>
                         {
                             int code = hit.Groups[0].Value[0];
-                            if (UnorderedMap.ContainsKey(code))
+                            if (KangxiRadicalsToCjkUnifiedIdeographsMap.ContainsKey(code))
                             {
                                 converted = true;
-                                return ((char)UnorderedMap[code]).ToString();
+                                return ((char)KangxiRadicalsToCjkUnifiedIdeographsMap[code]).ToString();
                             }
 
                             return hit.Groups[0].Value;
