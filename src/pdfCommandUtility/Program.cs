@@ -1292,8 +1292,8 @@ namespace pdfCommandUtility
                 var bundlePosition = BundlePosition.Tail;
                 if (mapSwitch.ContainsKey(SWITCH_BUNDLE_POSITION) && 0 < mapSwitch[SWITCH_BUNDLE_POSITION].Count)
                 {
-                    var map = mapSwitch[SWITCH_BUNDLE_POSITION][0];
-                    switch (map.ToLower())
+                    var switchValue = mapSwitch[SWITCH_BUNDLE_POSITION][0];
+                    switch (switchValue.ToLower())
                     {
                         case "head":
                             bundlePosition = BundlePosition.Head;
@@ -1302,7 +1302,7 @@ namespace pdfCommandUtility
                             bundlePosition = BundlePosition.Tail;
                             break;
                         default:
-                            Result(12, "指定された束ね位置は使用できません。 {0}", map);
+                            Result(12, "指定された束ね位置は使用できません。 {0}", switchValue);
                             return;
                     }
                 }
@@ -1312,10 +1312,10 @@ namespace pdfCommandUtility
                 var kangxiToCJK = true;
                 if (mapSwitch.ContainsKey(SWITCH_KANGXI_TO_CJK) && 0 < mapSwitch[SWITCH_KANGXI_TO_CJK].Count)
                 {
-                    var map = mapSwitch[SWITCH_KANGXI_TO_CJK][0].ToLower();
+                    var switchValue = mapSwitch[SWITCH_KANGXI_TO_CJK][0].ToLower();
                     // Only on, true and 1 (case-insensitive) enable the conversion. Any other
                     // value turns it off, and conversion is on when the switch is omitted.
-                    if (map == "on" || map == "true" || map == "1")
+                    if (switchValue == "on" || switchValue == "true" || switchValue == "1")
                     {
                         kangxiToCJK = true;
                     }
@@ -1501,8 +1501,8 @@ namespace pdfCommandUtility
                                         var pageNo = tepNo;
                                         var pageIndex = pageNo - 1;
 
-                                        var tfattEnum = ((0 < textExtractionPageNos.Count) ? textExtractionModes[index] : TextExtractionMode.Line);
-                                        var teatEnum = (0 < textExtractionPageNos.Count) ? textExtractionAreas[index] : null;
+                                        var textExtractionMode = ((0 < textExtractionPageNos.Count) ? textExtractionModes[index] : TextExtractionMode.Line);
+                                        var targetAreas = (0 < textExtractionPageNos.Count) ? textExtractionAreas[index] : null;
 
                                         // A page number beyond the document is skipped, but its
                                         // index still consumes the matching mode and area, so the
@@ -1525,17 +1525,15 @@ namespace pdfCommandUtility
                                         writer.WriteLine("\t{0}", pageNo);
 
                                         // フィルタリング処理
-                                        IEnumerable<string> lines = ExtractTexts(file.Document.Pages[pageIndex], tfattEnum, teatEnum);
+                                        IEnumerable<string> lines = ExtractTexts(file.Document.Pages[pageIndex], textExtractionMode, targetAreas);
 
                                         if (debug)
                                         {
                                             foreach (var line in lines)
                                             {
-                                                var hoge = line;
-                                                for (int i = 0; i < hoge.Length; i++)
+                                                for (int i = 0; i < line.Length; i++)
                                                 {
-                                                    var c = hoge[i];
-                                                    debugLog.WriteLine("{0:x4}", (int)c);
+                                                    debugLog.WriteLine("{0:x4}", (int)line[i]);
                                                 }
                                             }
                                         }
@@ -1546,7 +1544,7 @@ namespace pdfCommandUtility
                                         }
 
                                         string data = "";
-                                        switch (tfattEnum)
+                                        switch (textExtractionMode)
                                         {
                                             case TextExtractionMode.Line:
                                             case TextExtractionMode.TextPosition:
@@ -1600,8 +1598,8 @@ namespace pdfCommandUtility
                                 var pageNo = textExtractionPageNos[index];
                                 var pageIndex = pageNo - 1;
 
-                                var tfattEnum = textExtractionModes[index];
-                                var teatEnum = textExtractionAreas[index];
+                                var textExtractionMode = textExtractionModes[index];
+                                var targetAreas = textExtractionAreas[index];
 
                                 // A page past the end produces no output file for that -tef name,
                                 // and no error is reported.
@@ -1624,14 +1622,14 @@ namespace pdfCommandUtility
                                 using (var writer = new StreamWriter(fileName, append: false, encoding: Encoding.GetEncoding("Shift_JIS")))
                                 {
                                     // フィルタリング処理
-                                    IEnumerable<string> lines = ExtractTexts(file.Document.Pages[pageIndex], tfattEnum, teatEnum);
+                                    IEnumerable<string> lines = ExtractTexts(file.Document.Pages[pageIndex], textExtractionMode, targetAreas);
 
                                     if (kangxiToCJK)
                                     {
                                         lines = KangxiRadicalsToCjkUnifiedIdeographs(lines);
                                     }
 
-                                    switch (tfattEnum)
+                                    switch (textExtractionMode)
                                     {
                                         case TextExtractionMode.Line:
                                         case TextExtractionMode.TextPosition:
@@ -1664,10 +1662,8 @@ namespace pdfCommandUtility
                                 var areas = (0 < textExtractionAreas.Count) ? textExtractionAreas[0] : null;
 
                                 //----------------------------------------
-                                foreach (var (tpIndex, page) in Library.Standard.Enumerate(file.Document.Pages, 0))
+                                foreach (var (pageIndex, page) in Library.Standard.Enumerate(file.Document.Pages, 0))
                                 {
-                                    var (pageIndex, _) = (tpIndex, page);
-
                                     IEnumerable<string> lines = ExtractTexts(page, type, areas);
 
                                     if (kangxiToCJK)
