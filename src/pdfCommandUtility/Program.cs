@@ -929,14 +929,12 @@ namespace pdfCommandUtility
                 {
                     var bytes = new List<byte>();
 
-                    foreach (var c in str.ToArray())
+                    foreach (var c in str)
                     {
                         bytes.Add((byte)c);
                     }
 
-                    var convertedStr = Encoding.UTF8.GetString(bytes.ToArray());
-
-                    return convertedStr;
+                    return Encoding.UTF8.GetString(bytes.ToArray());
                 }
 
                 // --------------------------------------------------------------------------------
@@ -971,7 +969,7 @@ namespace pdfCommandUtility
                         return texts;
                     }
 
-                    return (IEnumerable<string>)outputList;
+                    return outputList;
                 }
 
                 // --------------------------------------------------------------------------------
@@ -1034,7 +1032,7 @@ namespace pdfCommandUtility
 
                     // The loop steps by two to read name/value pairs. A trailing name without a
                     // value is dropped. For example, -acp a 1 b adds only a=1.
-                    for (int j = 0; j < list.Count; j++, j++)
+                    for (int j = 0; j < list.Count; j += 2)
                     {
                         var key = (j < list.Count) ? list[j] : null;
                         var value = ((j + 1) < list.Count) ? list[j + 1] : null;
@@ -1427,7 +1425,7 @@ namespace pdfCommandUtility
                             break;
                     }
                     return outputText;
-                };
+                }
 
                 using (pdfFs)
                 {
@@ -1438,11 +1436,9 @@ namespace pdfCommandUtility
                         // プロパティ追加
                         foreach (var (key, value) in addCustomProperty)
                         {
-                            var normalizedKey = key;
-                            var normalizedValue = value;
                             // An existing key is overwritten. A key given twice in -acp keeps its
                             // last value, because the dictionary was filled in order.
-                            information[new org.pdfclown.objects.PdfName(toPdfStringUtf8(normalizedKey))] = normalizedValue;
+                            information[new org.pdfclown.objects.PdfName(toPdfStringUtf8(key))] = value;
                         }
 
                         // プロパティ削除
@@ -1822,7 +1818,6 @@ namespace pdfCommandUtility
                                     // keeps the same properties.
                                     foreach (var (pdfKey, pdfValue) in information)
                                     {
-                                        var key = fromPdfStringUtf8(pdfKey.ToString());
                                         pageDocumentInformation[pdfKey] = pdfValue;
                                     }
 
